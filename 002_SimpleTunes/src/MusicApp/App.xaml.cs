@@ -1,0 +1,4 @@
+namespace MusicApp {
+    public partial class App : System.Windows.Application {
+    }
+}
