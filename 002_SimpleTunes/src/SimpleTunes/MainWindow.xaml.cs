@@ -292,10 +292,9 @@ namespace SimpleTunes
         bool ShowFolder(string CurrentFolder)
         {
             DirectoryInfo di = new DirectoryInfo(CurrentFolder);
-            // These compare the whole attribute set for equality. A folder is skipped only when
-            // its attributes are exactly Hidden or exactly System, so a folder that also carries
-            // other flags still shows.
-            if (di.Exists && di.Attributes != FileAttributes.Hidden && di.Attributes != FileAttributes.System && !IsSystemFolder(CurrentFolder))
+            // These test the Hidden and System flags, so a folder carrying either one is skipped
+            // whatever other flags (such as Directory) it has.
+            if (di.Exists && (di.Attributes & FileAttributes.Hidden) == 0 && (di.Attributes & FileAttributes.System) == 0 && !IsSystemFolder(CurrentFolder))
                 return true;
             else
                 return false;
@@ -1117,6 +1116,8 @@ namespace SimpleTunes
                 _cdev.Disconnect();
             Properties.Settings.Default.Width = this.Width;
             Properties.Settings.Default.Height = this.Height;
+            Properties.Settings.Default.Top = this.Top;
+            Properties.Settings.Default.Left = this.Left;
             // GridLength.Value is saved as pixels. LoadSettings rebuilds the columns as fixed
             // pixel widths from it.
             Properties.Settings.Default.ColumnFolders = this.ColumnFolders.Width.Value; ;
@@ -1256,7 +1257,7 @@ namespace SimpleTunes
                         try
                         {
                             CurrentFolder = CurrentFolder.Replace(Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToLower(), "My Documents");
-                            CurrentFolder = CurrentFolder.Replace(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures).ToLower(), "My Pictures");
+                            CurrentFolder = CurrentFolder.Replace(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic).ToLower(), "My Music");
                         }
                         catch
                         {
@@ -1535,6 +1536,7 @@ namespace SimpleTunes
             string newFile = Simple.ControlLibrary.Dialogs.SaveDialog(_lastPlaylist, "M3U Playlists|*.m3u|Text Files|*.txt", "*.m3u");
             if (string.IsNullOrEmpty(newFile))
                 return;
+            _lastPlaylist = newFile;
             //Save Playlist
             if (Directory.Exists(System.IO.Path.GetDirectoryName(newFile)))
                 File.WriteAllLines(newFile, filesSelected);
