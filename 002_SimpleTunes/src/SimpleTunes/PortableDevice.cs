@@ -23,7 +23,10 @@ namespace SimpleTunes
         {
             get
             {
-                IPortableDeviceValues values = GetValues(Content(), "DEVICE");
+                IPortableDeviceProperties properties;
+                IPortableDeviceValues values;
+                Content().Properties(out properties);
+                properties.GetValues("DEVICE", out values);
                 string name;
                 values.GetStringValue(ref WPD.WPD_DEVICE_FRIENDLY_NAME, out name);
                 return name;
@@ -58,7 +61,9 @@ namespace SimpleTunes
         // With singleLevel only parent's own children are read, else the whole tree below it.
         public static void EnumerateContents(ref IPortableDeviceContent content, PortableDeviceFolder parent, bool singleLevel)
         {
+            IPortableDeviceProperties properties;
             IEnumPortableDeviceObjectIDs objectIds;
+            content.Properties(out properties);
             content.EnumObjects(0, parent.Id, null, out objectIds);
 
             uint fetched = 0;
@@ -66,8 +71,9 @@ namespace SimpleTunes
             objectIds.Next(1, out objectId, ref fetched);
             while (fetched > 0)
             {
-                IPortableDeviceValues values = GetValues(content, objectId);
+                IPortableDeviceValues values;
                 string name;
+                properties.GetValues(objectId, out values);
                 Guid contentType;
                 values.GetStringValue(ref WPD.WPD_OBJECT_NAME, out name);
                 values.GetGuidValue(ref WPD.WPD_OBJECT_CONTENT_TYPE, out contentType);
@@ -131,15 +137,6 @@ namespace SimpleTunes
             IPortableDeviceContent content;
             _device.Content(out content);
             return content;
-        }
-
-        private static IPortableDeviceValues GetValues(IPortableDeviceContent content, string objectId)
-        {
-            IPortableDeviceProperties properties;
-            IPortableDeviceValues values;
-            content.Properties(out properties);
-            properties.GetValues(objectId, out values);
-            return values;
         }
     }
 }
