@@ -17,6 +17,8 @@ namespace Simple.Tests
 
             byte[] data = Encoding.UTF8.GetBytes("bytes");
             Assert.Equal(data, crypt.Decrypt(crypt.Encrypt(data)));
+            byte[] binary = { 0x00, 0xFF, 0xC3, 0x28 };
+            Assert.Equal(binary, crypt.Decrypt(crypt.Encrypt(binary)));
         }
 
         [Fact]

@@ -58,6 +58,9 @@ namespace Simple.Tests
             Assert.Equal(string.Empty, FileTypes.GetFileExtension("readme"));
             Assert.False(FileTypes.IsInType("readme", FileTypes.TypeTextView));
             Assert.False(FileTypes.IsInType(null, FileTypes.TypeAudio));
+            // Each listed type is cut the same way, so SimpleTunes' masks such as "tif*" match; a short extension matches whole types only.
+            Assert.True(FileTypes.IsInType("cover.tiff", "tif*,jpg"));
+            Assert.Equal(FileTypes.DocFileTypes.OTHER, FileTypes.GetFileType("main.c"));
         }
 
         [Fact]
@@ -96,6 +99,10 @@ namespace Simple.Tests
             Assert.Null(Files.Move(source, dest, true, false));
             Assert.Equal("new", File.ReadAllText(dest));
             Assert.False(File.Exists(source));
+
+            // A source that can't be moved leaves the destination in place.
+            Assert.NotNull(Files.Move(source, dest, true, false));
+            Assert.Equal("new", File.ReadAllText(dest));
         }
 
         [Fact]
@@ -152,6 +159,11 @@ namespace Simple.Tests
             File.WriteAllText(_dir + "\\song-001.mp3", "x");
             Assert.Equal(_dir + "\\song-002.mp3", Files.UniqueFile(file, 3, "-", false));
             Assert.Equal(_dir + "\\song-002.mp3", Files.UniqueFile(file, 3, "-", true));
+
+            // Names without an extension, also in a folder with a dot in its name.
+            Assert.Equal(_dir + "\\song", Files.UniqueFile(_dir + "\\song", 3, "-", false));
+            string plain = MakeFile("john.doe\\song");
+            Assert.Equal(_dir + "\\john.doe\\song-001", Files.UniqueFile(plain, 3, "-", false));
         }
 
         [Fact]
@@ -219,7 +231,8 @@ namespace Simple.Tests
 
             Assert.Equal(Found(top), Found(Folders.DirSearch(_dir, false, false, false, false, "*.mp3", null)));
 
-            // Subfolder searches list the files of the folders below, and plain text is a contains-match.
+            // Subfolder searches list the searched folder's files and those of the folders below; plain text is a contains-match.
+            Assert.Equal(Found(top), Found(Folders.DirSearch(_dir, true, false, false, false, "top", null)));
             List<string> songs = Found(Folders.DirSearch(_dir, true, false, false, false, "song", null));
             Assert.Equal(2, songs.Count);
             Assert.Contains(Found(song)[0], songs);

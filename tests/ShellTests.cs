@@ -41,6 +41,7 @@ namespace Simple.Tests
             Assert.True(Files.Delete(file.Replace('/', '\\')));
             Assert.False(File.Exists(file));
             Assert.Equal("tune", File.ReadAllText(Path.Combine(_home, "data", "Trash", "files", "song.mp3")));
+            Assert.False(Files.Delete(file));
 
             File.WriteAllText(file, "again");
             Assert.True(Files.MoveToRecycleBin(file));
@@ -68,6 +69,7 @@ namespace Simple.Tests
             Assert.True(Files.DeleteCompletelySilent(folder));
             Assert.False(Directory.Exists(folder));
             Assert.False(Directory.Exists(Path.Combine(_home, "data", "Trash")));
+            Assert.False(Files.DeleteCompletelySilent(folder));
         }
 
         [Fact]

@@ -89,18 +89,18 @@ namespace Simple.FileEditor
 
         public string Decrypt(string encryptedData)
         {
-            return DecryptInternal(Convert.FromBase64String(encryptedData));
+            return m_encoding.GetString(DecryptInternal(Convert.FromBase64String(encryptedData)));
         }
 
         public byte[] Decrypt(byte[] encryptedData)
         {
-            return m_encoding.GetBytes(DecryptInternal(encryptedData));
+            return DecryptInternal(encryptedData);
         }
 
-        private string DecryptInternal(byte[] encrypedData)
+        private byte[] DecryptInternal(byte[] encrypedData)
         {
             RijndaelManaged creds = new RijndaelManaged();
-            string data;
+            byte[] data;
             // decrypt as we pass through
             using (ICryptoTransform decryptor = creds.CreateDecryptor(m_key, m_IV))
             {
@@ -110,10 +110,11 @@ namespace Simple.FileEditor
                     using (CryptoStream reader = new CryptoStream(stream, decryptor,
                                                                   CryptoStreamMode.Read))
                     {
-                        // wrap a text reader around our crypto stream
-                        using (StreamReader writer = new StreamReader(reader, m_encoding))
+                        // copy the decrypted bytes out of our crypto stream
+                        using (MemoryStream writer = new MemoryStream())
                         {
-                            data = writer.ReadToEnd();
+                            reader.CopyTo(writer);
+                            data = writer.ToArray();
                         }
                     }
                 }

@@ -61,7 +61,7 @@ namespace Simple.FileFunctions
             if (ext.Length == 0)
                 ext = fName;
 
-            return fTypes.Contains(ext);
+            return fTypes.Split(',').Any(t => (t.Length > 3 ? t.Substring(0, 3) : t) == ext);
         }
 
        public enum DocFileTypes
@@ -285,9 +285,7 @@ namespace Simple.FileFunctions
                     fFlags = FileOperationFlags.FOF_ALLOWUNDO | flags
                 };
 
-                SHFileOperation(ref fs);
-
-                return true;
+                return SHFileOperation(ref fs) == 0;
             }
             catch (Exception)
             {
@@ -323,9 +321,7 @@ namespace Simple.FileFunctions
                     fFlags = flags
                 };
 
-                SHFileOperation(ref fs);
-
-                return true;
+                return SHFileOperation(ref fs) == 0;
             }
             catch (Exception)
             {
@@ -397,7 +393,9 @@ namespace Simple.FileFunctions
 
                 if (File.Exists(Dest))
                 {
-                    if (Replace)
+                    if (Replace && IsFileInUse(Source))
+                        return new Exception("Source file is missing or in use");
+                    else if (Replace)
                         File.Delete(Dest);
                     else
                         return new Exception("Destination file exists");
@@ -544,14 +542,17 @@ namespace Simple.FileFunctions
              //Check if the filePath is unique, if not, add sep + a number padded to numLen digits (e.g. -001).
              //With numberFirst the number is added even to the first candidate.
         
-             string fName = filePath.Substring(0, filePath.LastIndexOf("."));
-             string fExt = FileTypes.GetFileExtension(filePath);            
+             int dot = filePath.LastIndexOf(".");
+             if (dot < filePath.LastIndexOf("\\"))
+                 dot = -1;
+             string fName = dot < 0 ? filePath : filePath.Substring(0, dot);
+             string fExt = dot < 0 ? "" : "." + FileTypes.GetFileExtension(filePath);
              string filePath2;
             
              int i =1;
         
               if (numberFirst)
-                 filePath2 = fName + sep + i.ToString().PadLeft(numLen, '0') + "." + fExt;
+                 filePath2 = fName + sep + i.ToString().PadLeft(numLen, '0') + fExt;
              else
                 filePath2 = filePath;
                 
@@ -559,7 +560,7 @@ namespace Simple.FileFunctions
              while (File.Exists(filePath2))
              {
         
-                 filePath2 = fName + sep + i.ToString().PadLeft(numLen, '0') + "." + fExt;
+                 filePath2 = fName + sep + i.ToString().PadLeft(numLen, '0') + fExt;
                  i++;
         
              }
@@ -580,7 +581,7 @@ namespace Simple.FileFunctions
                     string sNumber = arNames[i].Substring(sDefaultName.Length, arNames[i].Length - sDefaultName.Length);
                     int n;
 
-                    if (Int32.TryParse(sNumber, out n))
+                    if (Int32.TryParse(sNumber, out n) && n > 0 && !arNumbers.Contains(n))
                         arNumbers.Add(n);
                 }
             }
@@ -778,7 +779,8 @@ namespace Simple.FileFunctions
                                                  bool SearchRegEx,
                                                  bool SearchText,
                                                  string MatchTerm,
-                                                 StringCollection results)
+                                                 StringCollection results,
+                                                 bool RootFolder = true)
         {
             string[] files;
             string[] subDirs;
@@ -800,6 +802,9 @@ namespace Simple.FileFunctions
                 {
                     foreach (string subFolder in (Directory.GetDirectories(SearchFolder)))
                     {
+                        if (!IsFolderAccessible(subFolder))
+                            continue;
+
                         if (SearchRegEx)
                         {
                             files = Directory.GetFiles(subFolder, "*");
@@ -843,14 +848,14 @@ namespace Simple.FileFunctions
 
                         }
 
-                        DirSearch(subFolder, SearchSubDirs, SearchFullPath, SearchRegEx,  SearchText, MatchTerm, results);
+                        DirSearch(subFolder, SearchSubDirs, SearchFullPath, SearchRegEx,  SearchText, MatchTerm, results, false);
 
 
                     }
 
 
                 }
-                else
+                if (!SearchSubDirs || RootFolder)
                 {
                     if (SearchRegEx)
                     {
@@ -940,7 +945,7 @@ namespace Simple.FileFunctions
         public static List<string> ReadTextFileToList(string filePath)
         {
             FileStream f = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-            StreamReader TextReader = new StreamReader(filePath);
+            StreamReader TextReader = new StreamReader(f);
             var fileList = new List<string>();
 
             while (!TextReader.EndOfStream)
@@ -1075,6 +1080,7 @@ namespace Simple.FileFunctions
 
                 }
 
+                reg.Close();
             }
             catch
             {
