@@ -58,7 +58,8 @@ namespace Simple.Tests
             Assert.Equal(music, Module.GetExtensions("COMMON MUSIC FILES"));
 
             Assert.Equal(new[] { "*.mp3", "*.wma" }, Module.GetExtensions("mp3,, wma"));
-            Assert.Equal(new[] { "" }, Module.GetExtensions("All Files"));
+            Assert.Equal(new[] { "*.mp3", "*.wav" }, Module.GetExtensions("mp3, .wav"));
+            Assert.Equal(new[] { "*" }, Module.GetExtensions("All Files"));
         }
 
         [Fact]
@@ -81,6 +82,20 @@ namespace Simple.Tests
             // Nothing is overwritten: a file already at the destination ends the copy.
             Assert.Throws<IOException>(() => Module.FolderCopy(album, Path.Combine(_dir, "flat"), false, mask));
             Assert.Throws<DirectoryNotFoundException>(() => Module.FolderCopy(Path.Combine(_dir, "missing"), Path.Combine(_dir, "none"), false, mask));
+        }
+
+        [Fact]
+        public void FolderCopyTakesEachFileOnceForACategory()
+        {
+            MakeFile("Scans\\page.tiff");
+            MakeFile("Scans\\notes.txt");
+            string scans = Path.Combine(_dir, "Scans");
+
+            Module.FolderCopy(scans, Path.Combine(_dir, "images"), false, Module.GetExtensions("Common Image Files"));
+            Assert.Equal(new[] { "page.tiff" }, Directory.GetFiles(Path.Combine(_dir, "images")).Select(Path.GetFileName));
+
+            Module.FolderCopy(scans, Path.Combine(_dir, "all"), false, Module.GetExtensions("All Files"));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(_dir, "all")).Length);
         }
 
         [Fact]

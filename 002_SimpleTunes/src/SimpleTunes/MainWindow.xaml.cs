@@ -140,12 +140,15 @@ namespace SimpleTunes
                 else if (Directory.Exists(file))
                 {
                     // For a queued folder, only its top-level files that match the current
-                    // extension masks are counted. Subfolders are not counted.
+                    // extension masks are counted, each once. Subfolders are not counted.
                     DirectoryInfo di = new DirectoryInfo(file);
+                    var counted = new HashSet<string>();
                     foreach (string ext in exts)
                     {
                         foreach (FileInfo fi in di.GetFiles(ext))
                         {
+                            if (!counted.Add(fi.Name))
+                                continue;
                             if (removing)
                                 selectedFilesSize -= fi.Length;
                             else
@@ -437,7 +440,7 @@ namespace SimpleTunes
                     FileExtList += ext + ",";
                 // This removes the trailing comma, for example "*.mp3,*.wma," becomes
                 // "*.mp3,*.wma".
-                FileExtList = FileExtList.Substring(0, FileExtList.Length - 1);
+                FileExtList = FileExtList.TrimEnd(',');
                 // Text containing "[", "{" or "|" is treated as a regular expression rather than a
                 // wildcard pattern.
                 bool RegExSearch = FileTextSearch.Contains("[") || FileTextSearch.Contains("{") || FileTextSearch.Contains("|");
@@ -601,8 +604,6 @@ namespace SimpleTunes
             worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
 
-            worker.RunWorkerAsync();
-
             //runs when background process ends
             worker.RunWorkerCompleted += ((o, ea) =>
             {
@@ -650,6 +651,7 @@ namespace SimpleTunes
                     Dispatcher.Invoke(new Action(() => listSource.SelectedItems.Clear()));
                 }
             });
+            worker.RunWorkerAsync();
 
         }
 
@@ -676,7 +678,6 @@ namespace SimpleTunes
                     busyIndicator.IsBusy = false;
                 });
 
-                worker.RunWorkerAsync();
                 //expensive part to goes into background process
                 worker.DoWork += ((o, ea) =>
                 {
@@ -693,6 +694,7 @@ namespace SimpleTunes
                         Dispatcher.Invoke(new Action(() => filesSelected.Remove(item)));
                     }
                 });
+                worker.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -781,7 +783,6 @@ namespace SimpleTunes
                 worker.WorkerSupportsCancellation = true;
                 busyIndicator.IsBusy = true;
                 loading.Content = "Copying...";
-                worker.RunWorkerAsync();
 
                 //runs when background process ends
                 worker.RunWorkerCompleted += ((o, ea) =>
@@ -812,14 +813,14 @@ namespace SimpleTunes
                                 break;
                             }
 
-                            // A path that is neither a file nor a folder ends the whole loop, so
-                            // the entries after it are left in the queue.
+                            // A path that is neither a file nor a folder is skipped and left in
+                            // the queue; the entries after it are still copied.
                             if (File.Exists(filePath))
                                 FilesAndFolders = false;
                             else if (Directory.Exists(filePath))
                                 FilesAndFolders = true;
                             else
-                                break;
+                                continue;
 
                             string target = string.Empty;
                             target = TargetFolder;
@@ -875,18 +876,17 @@ namespace SimpleTunes
                                         {
                                             try
                                             {
-                                                // A failed copy is swallowed. The finally block
-                                                // still moves the entry to the copied list, so a
-                                                // failure is not reported.
+                                                // Only a copied file moves to the copied list; a
+                                                // failed copy leaves its entry in the queue.
                                                 File.Copy(filePath, target, true);
+                                                Dispatcher.Invoke(new Action(() => filesSelected.Remove(filePath)));
+                                                Dispatcher.Invoke(new Action(() => filesCopied.Add(filePath)));
                                             }
                                             catch (Exception)
                                             {
                                             }
                                             finally
                                             {
-                                                Dispatcher.Invoke(new Action(() => filesSelected.Remove(filePath)));
-                                                Dispatcher.Invoke(new Action(() => filesCopied.Add(filePath)));
                                                 Dispatcher.Invoke(new Action(report));
                                             }
                                             // continue skips the second move below, which is only
@@ -907,6 +907,7 @@ namespace SimpleTunes
                     }
 
                 });
+                worker.RunWorkerAsync();
             }
 
         }
@@ -930,7 +931,6 @@ namespace SimpleTunes
             loading.Content = "Randomizing...";
             worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
-            worker.RunWorkerAsync();
 
             //runs when background process ends
             worker.RunWorkerCompleted += ((o, ea) =>
@@ -971,6 +971,7 @@ namespace SimpleTunes
                     MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error); 
                 }
             });
+            worker.RunWorkerAsync();
         }
 
         private void buttonSelectAll_Click(object sender, RoutedEventArgs e)
@@ -1374,8 +1375,8 @@ namespace SimpleTunes
                 if (results == null)
                     results = new StringCollection();
                 // The masks become bare extensions for FileTypes.IsInType, for example
-                // "*.mp3,*.wma" becomes "mp3,wma".
-                MatchFileExt = MatchFileExt.Replace("*.", "").ToLower();
+                // "*.mp3,*.doc*" becomes "mp3,doc", and "*" (all files) becomes empty.
+                MatchFileExt = MatchFileExt.Replace("*.", "").Replace("*", "").ToLower();
 
                 string MatchTarget;
                 // Plain text without wildcards becomes a contains-match, for example "live"
@@ -1399,6 +1400,9 @@ namespace SimpleTunes
                         {
                             break;
                         }
+                        // A folder that can't be read is skipped, and its siblings are still searched.
+                        if (!IsFolderAccessible(subDir))
+                            continue;
                         string[] SearchOn;
                         if (SearchRegEx)
                         {
@@ -1477,7 +1481,7 @@ namespace SimpleTunes
                     }
                 }
                 //files from root folder
-                if ((RootFolder) || (!SearchSubDirs && !FoldersOnly))
+                if ((RootFolder && !FoldersOnly) || (!SearchSubDirs && !FoldersOnly))
                 {
                     if (SearchRegEx)
                     {
@@ -1512,8 +1516,8 @@ namespace SimpleTunes
             }
             catch (Exception ex)
             {
-                // Errors such as an access-denied folder end the search quietly with whatever was
-                // collected before them.
+                // Errors such as an invalid regular expression end the search quietly with whatever
+                // was collected before them.
                 Console.WriteLine(ex.Message);
                 return results;
             }

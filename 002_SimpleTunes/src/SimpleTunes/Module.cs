@@ -20,9 +20,8 @@ namespace SimpleTunes
                 switch (strExtension)
                 {
                     case "all files":
-                        // A single empty pattern is returned so callers still run one pass; what
-                        // GetFiles matches with an empty pattern is left to the framework.
-                        results = new List<string>(new[] { "" });
+                        // A single "*" pattern, which GetFiles matches to every file.
+                        results = new List<string>(new[] { "*" });
                         break;
                     case @"common audio files":
                         results = new List<string>(new[] { "*.3gp", "*.aiff", "*.aac", "*.alac", "*.wav", "*.au", "*.flac", "*.m4a", "*.m4p", "*.ogg", "*.ra", "*.rm", "*.mp3", "*.wma" });
@@ -54,7 +53,7 @@ namespace SimpleTunes
                     default:
                         results = new List<string>();
                         // Any name not matched above is read as a comma-separated list of
-                        // extensions, so "mp3, .wav" yields "*.mp3" and "*..wav"; empty pieces are
+                        // extensions, so "mp3, .wav" yields "*.mp3" and "*.wav"; empty pieces are
                         // skipped.
                         var extensions = strExtension.Split(',');
                         foreach (var s in extensions)
@@ -64,7 +63,7 @@ namespace SimpleTunes
                                 // Only word characters, dots, at signs and hyphens survive, so a
                                 // wildcard or space typed by the user is stripped before the
                                 // pattern is built.
-                                results.Add("*." + Regex.Replace(s, @"[^\w\.@-]", ""));
+                                results.Add("*." + Regex.Replace(s, @"[^\w\.@-]", "").TrimStart('.'));
                             }
                         }
                         break;
@@ -98,14 +97,17 @@ namespace SimpleTunes
                 Directory.CreateDirectory(destDirName);
             }
 
-            // Each pattern is searched separately, so a file matching two patterns (such as a pdf
-            // under images) is copied twice and the second copy throws because overwrite is false.
+            // Each pattern is searched separately; a file matching two patterns (such as a tiff
+            // under "*.tif*" and "*.tiff") is copied only for the first.
+            var copied = new HashSet<string>();
             foreach (var extension in fileExt)
             {
                 //LOOP THRU EACH EXTENSION
                 var files = dir.GetFiles(extension);
                 foreach (var file in files)
                 {
+                    if (!copied.Add(file.Name))
+                        continue;
                     var tempPath = Path.Combine(destDirName, file.Name);
                     // Overwrite is false, so an existing file at the destination raises an
                     // IOException and ends the whole copy.
